@@ -1,0 +1,17 @@
+using UnityEngine;
+
+
+[Height(4.0f), OnlyOne, Radius(0.75f)]
+public class StartTile : Entity
+{
+    public StartTile(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
+        drawcolorindex = 6;
+        movertype = MoverType.Wall;
+        upper = true;
+    }
+
+    public override Entity Clone(GameState gs) {
+        // Returned as is, not copied, so every cloned state shares this tile.
+        return this;
+    }
+}
