@@ -12,6 +12,11 @@ public class GameState
 {
     public const int version = 4;
 
+    /// <summary>
+    /// Slots of RenderLevel.GameColors; the entities' drawcolorindex values pick from them.
+    /// </summary>
+    public enum ColorIndex { Background, Wall, Block, Whale, Player, Beam, StartTile, EndTile, MainTile }
+
     public List<Entity> entities;
     /// <summary>
     /// Keys are copies. Position is a mutable class, so a key shared with an entity would change
@@ -194,7 +199,7 @@ public class GameState
     /// With temp set, only the cell index is touched; the entity list, type index and beams are
     /// left alone. The player reference is still replaced.
     /// </summary>
-    public void AddEntity(Entity e, bool temp)
+    public void AddEntity(Entity e, bool temp = false)
     {
         if (e.GetType() == typeof(Player))
             player = (Player)e;
@@ -223,7 +228,7 @@ public class GameState
     /// Throws if there is no bucket at e.pos. An emptied bucket is dropped only on a permanent
     /// removal; a temp removal leaves the empty list in place.
     /// </summary>
-    public void RemoveEntity(Entity e, bool temp) // EFFECT:  IF NOT TEMP then REMOVES e if e is in entities otherwise does nothing
+    public void RemoveEntity(Entity e, bool temp = false) // EFFECT:  IF NOT TEMP then REMOVES e if e is in entities otherwise does nothing
     {
         var candlist = entitybuckets[e.pos];
         candlist.Remove(e);
