@@ -30,16 +30,24 @@ public static class Scene {
     if (freshprefs) File.Delete(PlayerPrefs.path);
     if (level != null) PlayerPrefs.SetString("levelname", level);
     Application.isEditor = editor;
+    Program.BuildScene();
+    string output = Continue(script);
+    Assert.DoesNotContain("exception:", output);
+    return output;
+  }
+
+  /// <summary>
+  /// Goes on with the scene that is there.
+  /// </summary>
+  public static string Continue(string script) {
     TextWriter stdout = Console.Out;
     var output = new StringWriter();
     Console.SetOut(output);
     try {
-      Program.BuildScene();
       Program.Run(new StringReader(script));
     } finally {
       Console.SetOut(stdout);
     }
-    Assert.DoesNotContain("exception:", output.ToString());
     return output.ToString();
   }
 }
