@@ -17,7 +17,8 @@ public class EditorTests {
 
   [Fact]
   public void ToolsPlaceAndRemovePiecesAndADragIsOneUndoStep() {
-    Scene.Play(Tools, editor: true);
+    string output = Scene.Play(Tools, editor: true);
+    Assert.Contains("(StaticWhale,2,3) at (514,186)", output);
     GameState gs = Scene.Level.gamestate;
     Assert.Equal(new Position(3, 1), gs.Get<Wall>().Last().pos);
     Assert.Equal(new Position(2, 3), Scene.At<StaticWhale>());
