@@ -77,7 +77,7 @@ namespace UnityEngine {
 
     static void Call(MonoBehaviour b, string message) {
       MethodInfo m = b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-      if (m != null) Guard(() => m.Invoke(b, null) != null);
+      if (m != null) Guard(() => { m.Invoke(b, null); return true; });
     }
 
     /// <summary>A script's exception is printed and the loop goes on.</summary>
