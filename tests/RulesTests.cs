@@ -53,7 +53,7 @@ public class RulesTests {
   }
 
   [Fact]
-  public void PushesChainsUntilAWallRefusesAndRestores() {
+  public void PushesChainsUntilAWallRefuses() {
     var gs = Board("#PBB.#");
     Assert.True(Turn(gs, D.Right));
     Assert.Equal(new[] { "#.PBB#" }, Draw(gs, 6, 1));
@@ -64,7 +64,7 @@ public class RulesTests {
   }
 
   [Fact]
-  public void PairedBlocksMoveTogetherOrAreHeldBackBySister() {
+  public void PairedBlocksMoveTogetherOrAreHeldBackBySisterAndRestored() {
     var gs = Board("..P.", ".rl.", "....", "####");
     Assert.True(Turn(gs, D.Down));
     Assert.Equal(new[] { "....", "..P.", ".rl.", "####" }, Draw(gs, 4, 4));
@@ -75,9 +75,10 @@ public class RulesTests {
     Assert.True(Turn(gs, D.Right));
     Assert.Equal(new[] { "....", "....", ".Prl", "####" }, Draw(gs, 4, 4));
 
-    gs = Board("..P.", ".rl.", ".#..");
+    // The block under l is pushed before the sister is found held back, then put back.
+    gs = Board("..P.", ".rl.", ".#B.", "....");
     Assert.False(Turn(gs, D.Down));
-    Assert.Equal(new[] { "..P.", ".rl.", ".#.." }, Draw(gs, 4, 3));
+    Assert.Equal(new[] { "..P.", ".rl.", ".#B.", "...." }, Draw(gs, 4, 4));
   }
 
   [Fact]
