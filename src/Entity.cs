@@ -195,13 +195,14 @@ public abstract class Entity : IComparable<Entity> {
     }
 
     public bool HasSister() {
-        // facing doubles as the link to a paired piece of the same type; MAX means none.
-        return !(facing == Position.Direction.MAX);
+        // facing doubles as the link to a paired piece of the same type; MAX, or no such piece
+        // there, means none.
+        return !(facing == Position.Direction.MAX) && Sister() != null;
     }
 
     public Entity Sister() {
-        // First throws if no same-type piece is at pos + facing.
-        return gamestate.entitybuckets[pos + facing].First(e => e.GetType() == GetType());
+        // Null if no same-type piece is at pos + facing.
+        return gamestate.At(pos + facing).FirstOrDefault(e => e.GetType() == GetType());
     }
 
     public void Translate(Position.Direction d, float animdelay) {

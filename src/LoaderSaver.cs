@@ -107,8 +107,8 @@ public class LoaderSaver : MonoBehaviour {
   public void LoadNext() {
     int levelindex = levels.ToList().IndexOf(levelname);
     if (levelindex >= 0) {
-      levelindex += 1;
-      // Not bounds-checked: the last entry in levels has no next name.
+      // After the last entry the list starts over.
+      levelindex = (levelindex + 1) % levels.Length;
       levelname = levels[levelindex];
       PlayerPrefs.SetString("levelname", levelname);
       // Reaching the first level again clears the saved key so a fresh start begins there by

@@ -100,6 +100,12 @@ public class GameTests {
     Assert.Equal("level13", PlayerPrefs.GetString("levelname", ""));
     output = Scene.Play("screen\n", freshprefs: false);
     Assert.Contains("number \"end\"", output);
+
+    // Past the last name the list starts over.
+    LoaderSaver loadersaver = Scene.Level.GetComponent<LoaderSaver>();
+    loadersaver.LoadNext();
+    Assert.Equal("level1", loadersaver.levelname);
+    Assert.Equal("none", PlayerPrefs.GetString("levelname", "none"));
   }
 
   [Fact]

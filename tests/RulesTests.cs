@@ -79,6 +79,11 @@ public class RulesTests {
     gs = Board("..P.", ".rl.", ".#B.", "....");
     Assert.False(Turn(gs, D.Down));
     Assert.Equal(new[] { "..P.", ".rl.", ".#B.", "...." }, Draw(gs, 4, 4));
+
+    // A paired block whose sister is gone moves alone.
+    gs = Board("P", "r", ".");
+    Assert.True(Turn(gs, D.Down));
+    Assert.Equal(new[] { ".", "P", "r" }, Draw(gs, 1, 3));
   }
 
   [Fact]
