@@ -131,7 +131,7 @@ public abstract class Entity : IComparable<Entity> {
 
     /// <summary>
     /// Delay until the mover's edge meets the other's. Block into block: 1 - 0.3 - 0.3 = 0.4, times
-    /// 0.13 gives 0.052. Keyboard and beam moves start at once.
+    /// TurnLength 0.13 gives 0.052. Keyboard and beam moves start at once.
     /// </summary>
     public static float TimeToCollision(MoverType a, MoverType b) {
         if (a == MoverType.Keyboard || a == MoverType.Beam)
@@ -142,8 +142,7 @@ public abstract class Entity : IComparable<Entity> {
 
         float distance = 1.0f - aradius/2 - bradius/2;
 
-        float totaltime = distance * 0.13f;
-        return totaltime;
+        return distance * Level.TurnLength;
     }
 
     public virtual bool TryMove(Position.Direction d, MoverType othertype, float delay) {

@@ -134,9 +134,9 @@ public class GameState
     public void PostMoveCalcs()
     {
         CalcBeams();
-        // Adds a fixed 0.13 on top of whatever the move accumulated since PreMoveCalcs reset it to
+        // Adds one TurnLength on top of whatever the move accumulated since PreMoveCalcs reset it to
         // zero.
-        Level.ThisTurnLength += 0.13f;
+        Level.ThisTurnLength += Level.TurnLength;
         CheckDaytime();
         CheckWin();
     }

@@ -11,8 +11,8 @@ public class Level : MonoBehaviour {
 
   public const int tilewidth = 10;
   public const int tileheight = 10;
-  public const float mapwidth = (float)tilewidth;
-  public const float mapheight = (float)tileheight;
+  public const float mapwidth = tilewidth;
+  public const float mapheight = tileheight;
   public const float radius = 0.5f;
 
   private RenderLevel renderlevel;
@@ -77,8 +77,8 @@ public class Level : MonoBehaviour {
     // Eight tries, not eight walls: a cell already holding a movement barrier is skipped, so fewer
     // may appear.
     for (int i = 0; i < 8; i++) {
-      int x = UnityEngine.Random.Range(0, 10);
-      int y = UnityEngine.Random.Range(0, 10);
+      int x = UnityEngine.Random.Range(0, tilewidth);
+      int y = UnityEngine.Random.Range(0, tileheight);
       Position z = new Position(x, y);
       if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
         Wall zw = new Wall(z, Position.Direction.MAX, gamestate);
@@ -86,8 +86,8 @@ public class Level : MonoBehaviour {
       }
     }
     for (int i = 0; i < 5; i++) {
-      int x = UnityEngine.Random.Range(0, 10);
-      int y = UnityEngine.Random.Range(0, 10);
+      int x = UnityEngine.Random.Range(0, tilewidth);
+      int y = UnityEngine.Random.Range(0, tileheight);
       Position z = new Position(x, y);
       if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
         Block zb = new Block(z, Position.Direction.MAX, gamestate);
@@ -95,8 +95,8 @@ public class Level : MonoBehaviour {
       }
     }
     for (int i = 0; i < 5; i++) {
-      int x = UnityEngine.Random.Range(0, 10);
-      int y = UnityEngine.Random.Range(0, 10);
+      int x = UnityEngine.Random.Range(0, tilewidth);
+      int y = UnityEngine.Random.Range(0, tileheight);
       Position z = new Position(x, y);
       if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
         Whale zw = new Whale(z, Position.Direction.MAX, gamestate);
