@@ -9,7 +9,7 @@ using UnityEngine;
 public class Block : Entity
 {
     public Block(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
-        drawcolorindex = 2;
+        drawcolorindex = (int)GameState.ColorIndex.Block;
         movertype = MoverType.Block;
         movesoundtype = SoundPlayer.SoundType.S_Block;
     }

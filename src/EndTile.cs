@@ -5,7 +5,7 @@ using UnityEngine;
 public class EndTile : Entity
 {
     public EndTile(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
-        drawcolorindex = 7;
+        drawcolorindex = (int)GameState.ColorIndex.EndTile;
         movertype = MoverType.Wall;
         upper = true;
     }

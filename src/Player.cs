@@ -10,7 +10,7 @@ using UnityEngine;
 public class Player : Entity
 {
     public Player(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
-        drawcolorindex = 4;
+        drawcolorindex = (int)GameState.ColorIndex.Player;
         movertype = MoverType.Player;
         movesoundtype = SoundPlayer.SoundType.S_Player;
     }

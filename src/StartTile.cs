@@ -5,7 +5,7 @@ using UnityEngine;
 public class StartTile : Entity
 {
     public StartTile(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
-        drawcolorindex = 6;
+        drawcolorindex = (int)GameState.ColorIndex.StartTile;
         movertype = MoverType.Wall;
         upper = true;
     }

@@ -15,7 +15,7 @@ public class StaticWhale : Whale
                                 new BeamDat(this, Position.Direction.Left),
                                 new BeamDat(this, Position.Direction.Right) };
 
-        drawcolorindex = 1;
+        drawcolorindex = (int)GameState.ColorIndex.Wall;
         movertype = MoverType.StaticWhale;
         movesoundtype = SoundPlayer.SoundType.S_Whale;
     }

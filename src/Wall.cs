@@ -5,7 +5,7 @@ using UnityEngine;
 public class Wall : Entity
 {
     public Wall(Position pos, Position.Direction facing, GameState gamestate) : base(pos, facing, gamestate) {
-        drawcolorindex = 1;
+        drawcolorindex = (int)GameState.ColorIndex.Wall;
         movertype = MoverType.Wall;
     }
 

@@ -19,7 +19,7 @@ public class Whale : Entity
                                     new BeamDat(this, Position.Direction.Left),
                                     new BeamDat(this, Position.Direction.Right) };
 
-            drawcolorindex = 3;
+            drawcolorindex = (int)GameState.ColorIndex.Whale;
             movertype = MoverType.Whale;
             movesoundtype = SoundPlayer.SoundType.S_Whale;
             beamsource = true;
