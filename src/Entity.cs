@@ -112,7 +112,7 @@ public abstract class Entity : IComparable<Entity> {
         // points opposite to d.
         bool beampushingandfacingme = beampushes && gamestate.GetBeamsPushing(pos).Concat(gamestate.GetBeamsOverlapping(pos)).Select(b => b.dir).Contains(d.Invert());
 
-        bool sisterfacing = true;
+        bool sistercanmove = true;
         // Paired pieces moving across their facing need the sister to move as well; a missing
         // sister is logged and treated as free.
         if (facing != Position.Direction.MAX && !facing.ParallelTo(d) && depth == 0) {
@@ -121,12 +121,10 @@ public abstract class Entity : IComparable<Entity> {
                 Debug.LogError(GetType());
             }
             else
-                sisterfacing = sister.CanMove(d, depth+1);
+                sistercanmove = sister.CanMove(d, depth+1);
         }
 
-        bool finalfacing = !solidhere && !beampushingandfacingme && sisterfacing;
-
-        return finalfacing;
+        return !solidhere && !beampushingandfacingme && sistercanmove;
     }
 
     /// <summary>
@@ -168,9 +166,7 @@ public abstract class Entity : IComparable<Entity> {
             gamestate.BroadcastMessage(Sister(), d, movertype, finaldelay);
         }
 
-        bool collide = CanMove(d);
-
-        if (collide) {
+        if (CanMove(d)) {
             gamestate.DiscardPositions();
 
             if (HasSister() && !facing.ParallelTo(d)) {
@@ -299,8 +295,7 @@ public abstract class Entity : IComparable<Entity> {
         if (c != 0)
             return c;
 
-        int result = pos.CompareTo(other.pos);
-        return result;
+        return pos.CompareTo(other.pos);
     }
 
     public override string ToString() {

@@ -315,26 +315,24 @@ public class GameState
 
     public void BackupPositions()
     {
-        var bakfile = new List<Position>(entities.Count);
+        var snapshot = new List<Position>(entities.Count);
         for (int i = 0; i < entities.Count; i++)
         {
-            Entity e = entities[i];
-            Position ep = new Position(e.pos);
-            bakfile.Add(ep);
+            snapshot.Add(new Position(entities[i].pos));
         }
-        positionbaks.Add(bakfile);
+        positionbaks.Add(snapshot);
     }
 
     public void RestorePositions()
     {
         // Pops the newest snapshot and throws when none is left. Snapshots match by index, so
         // entities must not be added, removed or reordered after BackupPositions.
-        var bakfile = positionbaks[positionbaks.Count - 1];
+        var snapshot = positionbaks[positionbaks.Count - 1];
         positionbaks.RemoveAt(positionbaks.Count - 1);
         for (int i = 0; i < entities.Count; i++)
         {
             Entity e = entities[i];
-            Position p = bakfile[i];
+            Position p = snapshot[i];
             if (p != e.pos)
             {
                 // Steps each displaced entity one cell back against lastmovedir. This assumes it
@@ -386,7 +384,6 @@ public class GameState
     {
         PreMoveCalcs();
         bool moved = false;
-        var orig_ents = new List<Entity>(entities);
 
         for(int i=0; i<entities.Count; i++)
         {

@@ -37,21 +37,13 @@ public class Level : MonoBehaviour {
     // The ring runs one cell past each edge so walls sit at -1 and at 10, enclosing the 10×10
     // board; x covers the corners, y skips them.
     for (int x = -1; x < mapwidth + 1; x++) {
-      Position z = new Position(x, -1);
-      Wall zw = new Wall(z, Position.Direction.MAX, gamestate);
-      gamestate.AddEntity(zw);
-      Position z3 = new Position(x, (int)mapheight);
-      Wall zw3 = new Wall(z3, Position.Direction.MAX, gamestate);
-      gamestate.AddEntity(zw3);
+      gamestate.AddEntity(new Wall(new Position(x, -1), Position.Direction.MAX, gamestate));
+      gamestate.AddEntity(new Wall(new Position(x, tileheight), Position.Direction.MAX, gamestate));
     }
     // Corners are already placed by the x loop above, so y only spans 0..9.
     for (int y = 0; y < mapheight; y++) {
-      Position z2 = new Position(-1, y);
-      Wall zw2 = new Wall(z2, Position.Direction.MAX, gamestate);
-      gamestate.AddEntity(zw2);
-      Position z4 = new Position((int)mapwidth, y);
-      Wall zw4 = new Wall(z4, Position.Direction.MAX, gamestate);
-      gamestate.AddEntity(zw4);
+      gamestate.AddEntity(new Wall(new Position(-1, y), Position.Direction.MAX, gamestate));
+      gamestate.AddEntity(new Wall(new Position(tilewidth, y), Position.Direction.MAX, gamestate));
     }
   }
 
@@ -79,28 +71,25 @@ public class Level : MonoBehaviour {
     for (int i = 0; i < 8; i++) {
       int x = UnityEngine.Random.Range(0, tilewidth);
       int y = UnityEngine.Random.Range(0, tileheight);
-      Position z = new Position(x, y);
-      if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
-        Wall zw = new Wall(z, Position.Direction.MAX, gamestate);
-        gamestate.AddEntity(zw);
+      Position pos = new Position(x, y);
+      if (!gamestate.At(pos).Any ((e) => e.movementbarrier)) {
+        gamestate.AddEntity(new Wall(pos, Position.Direction.MAX, gamestate));
       }
     }
     for (int i = 0; i < 5; i++) {
       int x = UnityEngine.Random.Range(0, tilewidth);
       int y = UnityEngine.Random.Range(0, tileheight);
-      Position z = new Position(x, y);
-      if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
-        Block zb = new Block(z, Position.Direction.MAX, gamestate);
-        gamestate.AddEntity(zb);
+      Position pos = new Position(x, y);
+      if (!gamestate.At(pos).Any ((e) => e.movementbarrier)) {
+        gamestate.AddEntity(new Block(pos, Position.Direction.MAX, gamestate));
       }
     }
     for (int i = 0; i < 5; i++) {
       int x = UnityEngine.Random.Range(0, tilewidth);
       int y = UnityEngine.Random.Range(0, tileheight);
-      Position z = new Position(x, y);
-      if (!gamestate.At(z).Any ((e) => e.movementbarrier)) {
-        Whale zw = new Whale(z, Position.Direction.MAX, gamestate);
-        gamestate.AddEntity(zw);
+      Position pos = new Position(x, y);
+      if (!gamestate.At(pos).Any ((e) => e.movementbarrier)) {
+        gamestate.AddEntity(new Whale(pos, Position.Direction.MAX, gamestate));
       }
     }
 
@@ -234,11 +223,7 @@ public class Level : MonoBehaviour {
       // no-op leaves no undo entry.
       TakeUndoSnapshot();
       if (gamestate.DoInput(input)) {
-        if (gamestate.won) {
-          TryAnimate();
-        } else {
-          TryAnimate();
-        }
+        TryAnimate();
       } else {
         DoUndo();
       }

@@ -111,9 +111,9 @@ public class Whale : Entity
         bool barrier = gamestate.At(target).Any(e => e.movementbarrier);
 
         // Moves at most once per turn.
-        bool collide = !barrier && lastmovedir == Position.Direction.MAX;
+        bool canmove = !barrier && lastmovedir == Position.Direction.MAX;
 
-        if (collide) {
+        if (canmove) {
             Translate(d, finaldelay);
 
             // Beams are recomputed before the post-move broadcast so other whales react to the new
